@@ -20,7 +20,7 @@ internal static class Menu
     private const string ReadLabel = "READ LOGS";
 
     // A copy of a game text line that we write to, with what it shows and where
-    private sealed class Line
+    internal sealed class Line
     {
         public TMPro.TextMeshPro Text;
         public string Shown;
@@ -371,7 +371,7 @@ internal static class Menu
 
     // A copy of a game text line, so the text has the same font and size as the game's own;
     // one per owner, kept by the owner's pointer.
-    private static Line Get(Il2CppInterop.Runtime.InteropTypes.Il2CppObjectBase owner,
+    internal static Line Get(Il2CppInterop.Runtime.InteropTypes.Il2CppObjectBase owner,
                             TMPro.TextMeshPro like, Transform parent, string name, bool want)
     {
         // Kept only while the copy exists under the same parent; otherwise a new copy takes over
@@ -394,7 +394,7 @@ internal static class Menu
         return line;
     }
 
-    private static void Set(Line line, string text, Vector3 at)
+    internal static void Set(Line line, string text, Vector3 at)
     {
         var t = line.Text;
         var want = text != null;
