@@ -96,7 +96,7 @@ public sealed class World
         GameStateManager.CurrentStateName = eGameStateName.Lobby;
     }
 
-    static void Layout(uint id, int aliasStart, params (int Zone, uint Log, string File)[] logs)
+    public static void Layout(uint id, int aliasStart, params (int Zone, uint Log, string File)[] logs)
     {
         var layout = new LevelLayoutDataBlock { persistentID = id, ZoneAliasStart = aliasStart };
         foreach (var zone in logs.GroupBy(l => l.Zone))
@@ -153,13 +153,15 @@ public sealed class World
         foreach (var id in ids) Achievement.m_readLogsOnStart.Add(id);
     }
 
-    /// Into the level: the menu goes, the level's three terminals start up, and the game is in it.
+    /// Into the level: the menu goes, the level's three terminals start up while it is made, and then
+    /// the game is in it.
     public void EnterLevel()
     {
         Page.gameObject.SetActive(false);
         Terminal("TERMINAL_301", 11, (101, "LOG-1101"), (102, "LOG-1102"));
         Terminal("TERMINAL_302", 12, (103, "LOG-1203"));
         Terminal("TERMINAL_303", 5, (104, "LOG-0504"));
+        Run(0.25f);
         GameStateManager.CurrentStateName = eGameStateName.InLevel;
         Run(0.5f);
     }
@@ -179,6 +181,7 @@ public sealed class World
         return t;
     }
 
+    /// Back to the rundown menu: the level and its terminals are gone.
     public void LeaveLevel()
     {
         GameStateManager.CurrentStateName = eGameStateName.Lobby;
