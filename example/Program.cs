@@ -18,7 +18,7 @@ var cfg = Path.Combine(config, "LogTracker.cfg");
 var world = new World(config);
 Step("1. Load");
 world.Load();
-Console.WriteLine(File.ReadAllText(cfg).Split('\n').First(l => l.StartsWith("LevelsDone")));
+Console.WriteLine(File.ReadAllText(cfg));
 
 Step("3. Logs, 7. Lobby: the game's achievement and the lobby, found over the first frames");
 World.Run(3f);

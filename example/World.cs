@@ -91,7 +91,8 @@ public sealed class World
         SteamUser.Me = new CSteamID(Me);
         SteamMatchmaking.Members[LobbyId] = new() { new CSteamID(Me), new CSteamID(Mate) };
         SteamMatchmaking.Data[(LobbyId, Mate, "LogTracker.read")] = "1:102,103";
-        SNet.LobbyPlayers.Add(new SNet_Player { Lookup = Mate, NickName = "Mate" });
+        SteamFriends.Names[Mate] = "Mate";
+        SNet.LobbyPlayers.Add(new SNet_Player { Lookup = Mate });
         SNet.Lobby = new SNet_Lobby_STEAM { Identifier = new SNet_LobbyIdentifier { ID = LobbyId } };
         GameStateManager.CurrentStateName = eGameStateName.Lobby;
     }

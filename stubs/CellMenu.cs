@@ -99,8 +99,14 @@ namespace CellMenu
             go.transform.parent = transform;
             var label = new GameObject("text");
             label.transform.parent = go.transform;
-            Localization.Text.Show(label.AddComponent<TextMeshPro>(), textId);
-            return go.AddComponent<T>();
+            var text = label.AddComponent<TextMeshPro>();
+            Localization.Text.Show(text, textId);
+            var item = go.AddComponent<T>();
+            // the colours its text switches between: as it is, hovered, and left
+            item.m_textColorOrg = new(new[] { text.color });
+            item.m_textColorOver = new(new[] { text.color });
+            item.m_textColorOut = new(new[] { text.color });
+            return item;
         }
     }
 

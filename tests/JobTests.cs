@@ -232,5 +232,6 @@ public class JobTests
         var button = tabs.Single(t => t is not CM_ScrollWindow);
         Assert.Equal("#D21A36", button.GetComponentsInChildren<TMPro.TextMeshPro>(true)[0].color.ToString());
         Assert.Equal("#A8152B", button.GetComponent<SpriteRenderer>().color.ToString());
+        Assert.Equal("#D21A36", button.m_textColorOver[0].ToString());
     }
 }
