@@ -3,6 +3,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using CellMenu;
 using LogTracker;
 using Steamworks;
@@ -85,14 +86,22 @@ World.Run(2.5f);
 Marks();
 
 Step("2. Settings: LogTracker.cfg edited while the game runs");
-File.WriteAllText(cfg, File.ReadAllText(cfg).Replace("OthersNeed = true", "OthersNeed = false").Replace("MarkerColour = #E8963C", "MarkerColour = #3CB4E8"));
-World.Run(2.5f);
+void Edit(string from, string to)
+{
+    Thread.Sleep(20);    // a moment later than the last write, as a player's edit is
+    File.WriteAllText(cfg, File.ReadAllText(cfg).Replace(from, to));
+    World.Run(2.5f);
+}
+Edit("OthersNeed = true", "OthersNeed = false");
+Edit("MarkerColour = #E8963C", "MarkerColour = #3CB4E8");
 Marks();
-File.WriteAllText(cfg, File.ReadAllText(cfg).Replace("MarkerColour = #3CB4E8", "MarkerColour = blueish"));
-World.Run(2.5f);
+Edit("MarkerColour = #3CB4E8", "MarkerColour = blueish");
 
-Step("Out of the level");
+Step("Out of the level, back on the rundown menu; then Counts switched off");
 world.LeaveLevel();
 Marks();
+Console.WriteLine($"under the expedition icon: {World.Shown(world.Page, "LogTracker expedition")}");
+Edit("Counts = true", "Counts = false");
+Console.WriteLine($"under the expedition icon: {World.Shown(world.Page, "LogTracker expedition") ?? "(nothing)"}");
 
 static void Step(string what) => Console.WriteLine($"\n== {what}");

@@ -8,7 +8,6 @@ using GameData;
 using Il2CppInterop.Runtime.InteropTypes;
 using Localization;
 using UnityEngine;
-using Il2List = Il2CppSystem.Collections.Generic.List<GameData.TerminalLogFileData>;
 
 public enum eGameStateName { Lobby, InLevel }
 
@@ -141,7 +140,7 @@ namespace GameData
     }
 
     /// A terminal the layout places, with the logs on it.
-    public class TerminalPlacementData : Il2CppObjectBase { public Il2List LocalLogFiles = new(); }
+    public class TerminalPlacementData : Il2CppObjectBase { public Il2CppSystem.Collections.Generic.List<TerminalLogFileData> LocalLogFiles = new(); }
 
     public class TerminalLogFileData : Il2CppObjectBase
     {

@@ -25,6 +25,8 @@ sealed class Play
     /// The player edits LogTracker.cfg while the game runs.
     public void Edit(string from, string to)
     {
+        // a moment later than the last write, as a player's edit is
+        System.Threading.Thread.Sleep(20);
         File.WriteAllText(Cfg, File.ReadAllText(Cfg).Replace(from, to));
         World.Run(2.5f);
     }
