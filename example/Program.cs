@@ -34,7 +34,7 @@ Console.WriteLine($"rundown button: {World.Shown(world.Page, "LogTracker rundown
 Console.WriteLine($"beside the heat line: {World.Shown(world.Page, "LogTracker window")}");
 
 Step("9. READ LOGS, 10. Reader: a click, Right, Left, Escape");
-var read = world.Page.GetComponentsInChildren<CM_Item>(false).Single(b => b.name == "LogTracker read logs");
+var read = world.ReadLogsButton;
 Console.WriteLine($"the button at {read.transform.localPosition}, above CREDITS at {world.Page.m_creditsButton.transform.localPosition}");
 read.OnBtnPress();
 World.Run(0.25f);
@@ -62,9 +62,7 @@ Console.WriteLine(World.Screen(world.Terminals[1]));
 
 Step("5. LOGS typed on TERMINAL_301");
 var before = world.Terminals[0].m_command.m_screenBuffer.Count;
-world.Terminals[0].m_command.ListLogs();
-World.Run(0.25f);
-Console.WriteLine(string.Join("\n", world.Terminals[0].m_command.m_screenBuffer.Skip(before)));
+Console.WriteLine(string.Join("\n", World.TypeLogs(world.Terminals[0]).Split('\n').Skip(before)));
 
 void Marks()
 {

@@ -192,6 +192,17 @@ public sealed class World
         Run(0.5f);
     }
 
+    /// The READ LOGS button the plug-in put on the rundown page.
+    public CM_Item ReadLogsButton => Page.GetComponentsInChildren<CM_Item>(false).Single(b => b.name == "LogTracker read logs");
+
+    /// The player types LOGS on a terminal: its screen a frame later.
+    public static string TypeLogs(LG_ComputerTerminal t)
+    {
+        t.m_command.ListLogs();
+        Run(0.25f);
+        return Screen(t);
+    }
+
     /// What a text line of the plug-in's, found by name under a part, shows; null while hidden.
     public static string Shown(Component part, string name)
         => part.GetComponentsInChildren<TextMeshPro>(false).FirstOrDefault(t => t.gameObject.name == name)?.text;

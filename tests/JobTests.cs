@@ -44,9 +44,7 @@ public class JobTests
 
         p.World.EnterLevel();
         var t = p.World.Terminals[0];
-        t.m_command.ListLogs();
-        World.Run(0.25f);
-        Assert.Equal("Welcome to TERMINAL_301\n\nThere are 2 logs on this terminal\n\nLOG-1101\nLOG-1102\n", World.Screen(t));
+        Assert.Equal("Welcome to TERMINAL_301\n\nThere are 2 logs on this terminal\n\nLOG-1101\nLOG-1102\n", World.TypeLogs(t));
     }
 
     [Fact]
@@ -77,10 +75,7 @@ public class JobTests
         if (Fresh.Ran(this)) return;
         var p = new Play().Start();
         p.World.EnterLevel();
-        var t = p.World.Terminals[0];
-        t.m_command.ListLogs();
-        World.Run(0.25f);
-        var screen = World.Screen(t);
+        var screen = World.TypeLogs(p.World.Terminals[0]);
         Assert.Contains("LOG-1101\nLOG-1102\n\nListing achievement logs still needed in this level\n\n"
             + "<pos=0%>FILE NAME</pos><pos=28%>TERMINAL</pos><pos=50%>ZONE</pos><pos=68%>NEEDED BY</pos>\n\n"
             + "<pos=0%>LOG-1101</pos><pos=28%>TERMINAL_301 (HERE)</pos><pos=50%>ZONE_11</pos><pos=68%>MATE</pos>\n"
@@ -136,7 +131,7 @@ public class JobTests
     {
         if (Fresh.Ran(this)) return;
         var p = new Play().Start();
-        var button = p.World.Page.GetComponentsInChildren<CM_Item>(false).Single(b => b.name == "LogTracker read logs");
+        var button = p.World.ReadLogsButton;
         Assert.Equal(new Vector3(0f, 68f, 0f), button.transform.localPosition);
         Assert.Equal("READ LOGS", World.Shown(button, "label"));
         button.OnBtnPress();
@@ -156,7 +151,7 @@ public class JobTests
             World.Run(0.25f);
             return World.Shown(p.World.Page, "LogTracker reader");
         }
-        p.World.Page.GetComponentsInChildren<CM_Item>(false).Single(b => b.name == "LogTracker read logs").OnBtnPress();
+        p.World.ReadLogsButton.OnBtnPress();
         World.Run(0.25f);
         Assert.Equal("R1A1  ZONE 11  LOG-1101   1 of 2   [Left] [Right] [Esc]\n\nDay 12. The lift is down again.", World.Shown(p.World.Page, "LogTracker reader"));
         Assert.Equal("R1A1  secondary ZONE 5  LOG-0504   2 of 2   [Left] [Right] [Esc]\n\nDay 15. Nobody came back.", Page(KeyCode.RightArrow));

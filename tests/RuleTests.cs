@@ -14,7 +14,7 @@ public class RuleTests
 
     static string Clicked(Play p)
     {
-        p.World.Page.GetComponentsInChildren<CM_Item>(false).Single(b => b.name == "LogTracker read logs").OnBtnPress();
+        p.World.ReadLogsButton.OnBtnPress();
         World.Run(0.25f);
         return World.Shown(p.World.Page, "LogTracker reader");
     }
@@ -64,9 +64,7 @@ public class RuleTests
         var twin = p.World.Terminal("TERMINAL_306", 12, (103, "LOG-1203"));
         twin.m_hiddenLogs.Add("LOG-1203");
         p.World.EnterLevel();
-        twin.m_command.ListLogs();
-        World.Run(0.25f);
-        var screen = World.Screen(twin);
+        var screen = World.TypeLogs(twin);
         Assert.Contains("There are 2 achievement logs still needed in this level, 1 in this terminal", screen);
         Assert.Contains("<pos=0%>LOG-1203 (not listed yet)</pos><pos=50%>TERMINAL_306 (HERE)</pos><pos=75%>ZONE_12</pos>\n"
             + "<pos=0%>LOG-1102</pos><pos=50%>TERMINAL_301</pos><pos=75%>ZONE_11</pos>\n"
@@ -86,11 +84,8 @@ public class RuleTests
         Assert.DoesNotContain(p.World.Page.GetComponentsInChildren<CM_Item>(true), b => b.name == "LogTracker read logs");
         Assert.Equal("", SteamMatchmaking.GetLobbyMemberData(new CSteamID(World.LobbyId), new CSteamID(World.Me), Key));
         p.World.EnterLevel();
-        var t = p.World.Terminals[0];
-        t.m_command.ListLogs();
-        World.Run(0.25f);
         Assert.Equal("Welcome to TERMINAL_301\n\nThere are 2 logs on this terminal\n\nLOG-1101\nLOG-1102\n\n"
-            + "Achievement logs: not known yet (the game hasn't logged in to its server)\n", World.Screen(t));
+            + "Achievement logs: not known yet (the game hasn't logged in to its server)\n", World.TypeLogs(p.World.Terminals[0]));
         Assert.Empty(GuiManager.NavMarkerLayer.Markers);
     }
 
@@ -112,9 +107,7 @@ public class RuleTests
         Assert.EndsWith("All 4 achievement logs in this level are read by you, Mate\n", World.Screen(t));
         Assert.Empty(GuiManager.NavMarkerLayer.Markers);
         p.Edit("OthersNeed = true", "OthersNeed = false");
-        t.m_command.ListLogs();
-        World.Run(0.25f);
-        Assert.EndsWith("All 4 achievement logs in this level are read\n\nAchievement logs read: 4 of 4\n", World.Screen(t));
+        Assert.EndsWith("All 4 achievement logs in this level are read\n\nAchievement logs read: 4 of 4\n", World.TypeLogs(t));
     }
 
     [Fact]
