@@ -167,15 +167,15 @@ internal static class Menu
             }
         }
 
-        // Checked before Get, which adds the entry, so the font setup below runs once per new
-        // copy.
-        var fresh = Lines.ContainsKey(win.Pointer);
+        // Taken before Get, which puts a new entry in for each new copy, so the font setup below
+        // runs once per new copy.
+        Lines.TryGetValue(win.Pointer, out var before);
         var line = Get(win, title, title.transform, "window", shown != null);
         if (line == null) return;
 
         // One line that shrinks its font to fit, down to half size, rather than wraps
         var text = line.Text;
-        if (!fresh)
+        if (line != before)
         {
             text.enableWordWrapping = false;
             // A font of 20 can shrink to 10.
