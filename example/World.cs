@@ -203,9 +203,12 @@ public sealed class World
         return Screen(t);
     }
 
-    /// What a text line of the plug-in's, found by name under a part, shows; null while hidden.
-    public static string Shown(Component part, string name)
-        => part.GetComponentsInChildren<TextMeshPro>(false).FirstOrDefault(t => t.gameObject.name == name)?.text;
+    /// A text line of the plug-in's, found by name under a part; null while hidden.
+    public static TextMeshPro Line(Component part, string name)
+        => part.GetComponentsInChildren<TextMeshPro>(false).FirstOrDefault(t => t.gameObject.name == name);
+
+    /// What that line shows; null while hidden.
+    public static string Shown(Component part, string name) => Line(part, name)?.text;
 
     public static string Screen(LG_ComputerTerminal t) => string.Join("\n", t.m_command.m_screenBuffer);
 }

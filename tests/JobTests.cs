@@ -126,9 +126,9 @@ public class JobTests
         Assert.Equal("Logs: <color=yellow>2 / 4</color>   missing: ZONE 11, 12   Mate <color=#E8963C>2/4</color>", World.Shown(page, "LogTracker window"));
 
         // A copy that is gone is made again, and fits its font as the first one did
-        UnityEngine.Object.Destroy(page.GetComponentsInChildren<TMPro.TextMeshPro>(false).First(t => t.gameObject.name == "LogTracker window").gameObject);
+        UnityEngine.Object.Destroy(World.Line(page, "LogTracker window").gameObject);
         World.Run(0.5f);
-        var again = page.GetComponentsInChildren<TMPro.TextMeshPro>(false).First(t => t.gameObject.name == "LogTracker window");
+        var again = World.Line(page, "LogTracker window");
         Assert.True(again.enableAutoSizing && !again.enableWordWrapping);
     }
 
