@@ -65,7 +65,7 @@ internal static class Lobby
         }
 
         // Own read lot, onto your member data, only when it changed
-        var me = new CSteamID(lobby);
+        var lobbyId = new CSteamID(lobby);
         // The "1:" tag marks the format, and Parse reads nothing without it. Read ids 7 and 3 give
         // "1:3,7".
         var raw = "1:" + string.Join(",", Logs.ReadSorted());
@@ -73,26 +73,26 @@ internal static class Lobby
         // 2 seconds.
         if (lobby != _sharedIn || raw != _shared)
         {
-            SteamMatchmaking.SetLobbyMemberData(me, Key, raw);
+            SteamMatchmaking.SetLobbyMemberData(lobbyId, Key, raw);
             if (lobby != _sharedIn) Plugin.L.LogInfo($"lobby: the {Logs.ReadCount} logs read shared in the lobby");
             _sharedIn = lobby; _shared = raw;
         }
 
-        var me2 = SteamUser.GetSteamID().m_SteamID;
+        var self = SteamUser.GetSteamID().m_SteamID;
         var members = new List<Member>();
         bool changed = false;
 
-        for (int i = 0, n = SteamMatchmaking.GetNumLobbyMembers(me); i < n; i++)
+        for (int i = 0, n = SteamMatchmaking.GetNumLobbyMembers(lobbyId); i < n; i++)
         {
-            var who = SteamMatchmaking.GetLobbyMemberByIndex(me, i);
+            var who = SteamMatchmaking.GetLobbyMemberByIndex(lobbyId, i);
             // Skips yourself and an empty id.
-            if (who.m_SteamID == me2 || who.m_SteamID == 0) continue;
+            if (who.m_SteamID == self || who.m_SteamID == 0) continue;
 
-            var raw2 = SteamMatchmaking.GetLobbyMemberData(me, who, Key) ?? "";
+            var theirs = SteamMatchmaking.GetLobbyMemberData(lobbyId, who, Key) ?? "";
             var o = Others.Find(m => m.Id == who.m_SteamID);
             // A member is rebuilt only when their raw data changed, so an unchanged lot is not
             // parsed again.
-            if (o == null || o.Raw != raw2) { o = new Member { Id = who.m_SteamID, Raw = raw2, Read = Parse(raw2) }; changed = true; }
+            if (o == null || o.Raw != theirs) { o = new Member { Id = who.m_SteamID, Raw = theirs, Read = Parse(theirs) }; changed = true; }
 
             var name = NameOf(who);                  // friends load a step behind the lobby
             if (name != o.Name) { o.Name = name; changed = true; }
