@@ -241,7 +241,7 @@ namespace LogTracker
 			new LevelGeneration.LG_ComputerTerminalCommandInterpreter.TerminalLine(LevelGeneration.TerminalLineType.Normal, text, 0f, LevelGeneration.TerminalSoundType.None, LevelGeneration.TerminalSoundType.None);
 
 		/// <summary>Where the line goes: after the game's log count under this terminal's welcome, or two lines under the welcome with a gap after it.</summary>
-		private static (int j, bool queued) Place(List<string> lines, LevelGeneration.LG_ComputerTerminal here)
+		private static (int At, bool Gap) Place(List<string> lines, LevelGeneration.LG_ComputerTerminal here)
 		{
 			Regex welcome = Pattern(Text.Get(Welcome)), intro = Pattern(Text.Get(WelcomeIn)), some = Pattern(Text.Get(SomeLogs)); string one = Text.Get(OneLog), name = here.PublicName ?? "";
 			// From the end, so the newest welcome on a restarted screen is used.
