@@ -188,7 +188,7 @@ internal static class Menu
 
         // Beside the heat line, on its right up to the right edge of its panel
         var heat = title.rectTransform;
-        var text2 = text.rectTransform;
+        var area = text.rectTransform;
         var panel = title.transform.parent != null
             ? title.transform.parent.TryCast<RectTransform>() : null;
 
@@ -205,11 +205,11 @@ internal static class Menu
 
         var width = Math.Max(right - x, 100f);
         // Resized only on a real change, so the text is not laid out again on every run.
-        if (Math.Abs(text2.sizeDelta.x - width) > 0.5f)
-            text2.sizeDelta = new Vector2(width, text2.sizeDelta.y);
+        if (Math.Abs(area.sizeDelta.x - width) > 0.5f)
+            area.sizeDelta = new Vector2(width, area.sizeDelta.y);
 
         // The line's pivot x is relative to its own width, the line starts at x + its left edge
-        Set(line, shown, new Vector3(x + text2.pivot.x * width, 0f, 0f));
+        Set(line, shown, new Vector3(x + area.pivot.x * width, 0f, 0f));
 
         // Logged once, on the first placement.
         if (_windowSaid) return;
