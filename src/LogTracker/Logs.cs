@@ -49,20 +49,20 @@ internal static class Logs
 
     public static void Update()
     {
-        var task = Task();
-        if (task == null) return;
+        var achievement = Achievement();
+        if (achievement == null) return;
 
         // The lot of all logs, once
         if (Counted.Count == 0)
         {
-            var all = task.m_allLogs;
+            var all = achievement.m_allLogs;
             if (all == null) return;
             for (int i = 0; i < all.Count; i++) Counted.Add(all[i]);
             if (Counted.Count == 0) return;
         }
 
         // Only when the read lot changed size
-        var read = task.m_readLogsOnStart;
+        var read = achievement.m_readLogsOnStart;
         // A change is seen only through the list's size; see _readSeen.
         if (read == null || read.Count == _readSeen) return;
         _readSeen = read.Count;
@@ -76,11 +76,11 @@ internal static class Logs
         else { Known = true; Plugin.L.LogInfo($"logs: {ReadCount} of {Total} read; by rundown: {Rundowns()}"); }
     }
 
-    static Achievement_ReadAllLogs Task()
+    static Achievement_ReadAllLogs Achievement()
     {
         // Once found, the achievement is kept for good; until then the search runs at most every 2
         // seconds.
-        if (_task != null || Time.unscaledTime < _nextLook) return _task;
+        if (_achievement != null || Time.unscaledTime < _nextLook) return _achievement;
         _nextLook = Time.unscaledTime + 2f;
 
         var all = AchievementManager.Current != null ? AchievementManager.Current.m_allAchievements : null;
@@ -88,19 +88,19 @@ internal static class Logs
 
         for (int i = 0; i < all.Count; i++)
         {
-            var task = all[i]?.TryCast<Achievement_ReadAllLogs>();    // the game's own grader
-            if (task != null)
+            var achievement = all[i]?.TryCast<Achievement_ReadAllLogs>();    // the game's own grader
+            if (achievement != null)
             {
-                _task = task;
+                _achievement = achievement;
                 Plugin.L.LogInfo("logs: following the game's Achievement_ReadAllLogs");
-                return task;
+                return achievement;
             }
         }
         // Warned once only, though the search keeps running.
         if (!_missingSaid) { _missingSaid = true; Plugin.L.LogWarning("logs: no Achievement_ReadAllLogs among the game's achievements: nothing to count"); }
         return null;
     }
-    static Achievement_ReadAllLogs _task;
+    static Achievement_ReadAllLogs _achievement;
     static float _nextLook;
     static bool _missingSaid;
 
@@ -118,11 +118,11 @@ internal static class Logs
         if (e.SecondaryLayerEnabled) Layout(list, e.SecondaryLayout, "secondary ");
         if (e.ThirdLayerEnabled) Layout(list, e.ThirdLayout, "overload ");
 
-        var extra = e.DimensionDatas;    // the expedition's dimensions
-        if (extra != null)
-            for (int i = 0; i < extra.Count; i++)
+        var dimensions = e.DimensionDatas;    // the expedition's dimensions
+        if (dimensions != null)
+            for (int i = 0; i < dimensions.Count; i++)
             {
-                var d = extra[i];
+                var d = dimensions[i];
                 if (d == null || !d.Enabled || !GameDataBlockBase<DimensionDataBlock>.HasBlock(d.DimensionData)) continue;
                 var block = GameDataBlockBase<DimensionDataBlock>.GetBlock(d.DimensionData);
                 var dim = block?.DimensionData;
@@ -132,13 +132,13 @@ internal static class Logs
                 Layout(list, dim.LevelLayoutData, prefix + " ");
 
                 // terminals placed in the dimension itself
-                var fixedWhere = dim.StaticTerminalPlacements;
-                if (fixedWhere != null)
+                var placements = dim.StaticTerminalPlacements;
+                if (placements != null)
                 {
                     // With an alias override of 5 in dimension 1 this gives "dimension 1 ZONE 5";
                     // without one, just "dimension 1".
                     var zone = dim.StaticAliasOverride >= 0 ? $"{prefix} ZONE {dim.StaticAliasOverride}" : prefix;
-                    for (int j = 0; j < fixedWhere.Count; j++) Files(list, fixedWhere[j]?.LocalLogFiles, zone);
+                    for (int j = 0; j < placements.Count; j++) Files(list, placements[j]?.LocalLogFiles, zone);
                 }
             }
 
@@ -169,14 +169,14 @@ internal static class Logs
 
             var where = $"{layer}{prefix} {alias}";
 
-            var fixedWhere = z.TerminalPlacements;
-            if (fixedWhere != null)
-                for (int j = 0; j < fixedWhere.Count; j++) Files(list, fixedWhere[j]?.LocalLogFiles, where);
+            var placements = z.TerminalPlacements;
+            if (placements != null)
+                for (int j = 0; j < placements.Count; j++) Files(list, placements[j]?.LocalLogFiles, where);
 
             // specific terminal spawns
-            var fixeds = z.SpecificTerminalSpawnDatas;
-            if (fixeds != null)
-                for (int j = 0; j < fixeds.Count; j++) Files(list, fixeds[j]?.LocalLogFiles, where);
+            var spawns = z.SpecificTerminalSpawnDatas;
+            if (spawns != null)
+                for (int j = 0; j < spawns.Count; j++) Files(list, spawns[j]?.LocalLogFiles, where);
         }
     }
 
