@@ -17,15 +17,15 @@ File.WriteAllText(Path.Combine(config, "GTFOLogTracker.cfg"), "[Menu]\nLevelsDon
 var cfg = Path.Combine(config, "LogTracker.cfg");
 
 var world = new World(config);
-Step("1. Load");
+Step("Load");
 world.Load();
 Console.WriteLine(File.ReadAllText(cfg));
 
-Step("3. Logs, 7. Lobby: the game's achievement and the lobby, found over the first frames");
+Step("Logs, Lobby: the game's achievement and the lobby, found over the first frames");
 World.Run(3f);
 Console.WriteLine($"your member data in the lobby: {SteamMatchmaking.GetLobbyMemberData(new CSteamID(World.LobbyId), new CSteamID(World.Me), "LogTracker.read")}");
 
-Step("8. Menu counts, with the expedition window open");
+Step("Menu counts, with the expedition window open");
 world.Page.m_expeditionWindow.gameObject.SetActive(true);
 World.Run(0.5f);
 Console.WriteLine($"under the expedition icon: {World.Shown(world.Page, "LogTracker expedition")}");
@@ -33,7 +33,7 @@ Console.WriteLine($"rundown summary: {World.Shown(world.Page, "LogTracker rundow
 Console.WriteLine($"rundown button: {World.Shown(world.Page, "LogTracker rundown button")}");
 Console.WriteLine($"beside the heat line: {World.Shown(world.Page, "LogTracker window")}");
 
-Step("9. READ LOGS, 10. Reader: a click, Right, Left, Escape");
+Step("READ LOGS, Reader: a click, Right, Left, Escape");
 var read = world.ReadLogsButton;
 Console.WriteLine($"the button at {read.transform.localPosition}, above CREDITS at {world.Page.m_creditsButton.transform.localPosition}");
 read.OnBtnPress();
@@ -46,21 +46,21 @@ foreach (var key in new[] { KeyCode.RightArrow, KeyCode.LeftArrow, KeyCode.Escap
     Console.WriteLine($"{key}: {World.Shown(world.Page, "LogTracker reader") ?? "(closed)"}");
 }
 
-Step("14. Mods tab: the settings' GAMEPAD MAPPING submenu made, then the game's texts updated");
+Step("Mods tab: the settings' GAMEPAD MAPPING submenu made, then the game's texts updated");
 world.SettingsPage.CreateKeyMappingSubMenu(World.GamepadText, eSettingsSubMenuId.Gamepad);
 Localization.Text.UpdateAllTexts();
 foreach (var item in world.SettingsPage.GetComponentsInChildren<CM_Item>(true))
     Console.WriteLine($"{item.name}: {item.GetComponentsInChildren<TMPro.TextMeshPro>(true)[0].text} in {item.GetComponentsInChildren<TMPro.TextMeshPro>(true)[0].color}");
 
-Step("4. Level scan, 6. Start screens: into the level");
+Step("Level scan, Start screens: into the level");
 world.EnterLevel();
 Console.WriteLine(World.Screen(world.Terminals[0]));
-Step("6. Start screens: TERMINAL_302 starts again");
+Step("Start screens: TERMINAL_302 starts again");
 world.Terminals[1].m_command.AddInitialTerminalOutput();
 World.Run(0.25f);
 Console.WriteLine(World.Screen(world.Terminals[1]));
 
-Step("5. LOGS typed on TERMINAL_301");
+Step("LOGS typed on TERMINAL_301");
 var before = world.Terminals[0].m_command.m_screenBuffer.Count;
 Console.WriteLine(string.Join("\n", World.TypeLogs(world.Terminals[0]).Split('\n').Skip(before)));
 
@@ -70,7 +70,7 @@ void Marks()
     foreach (var m in GuiManager.NavMarkerLayer.Markers) Console.WriteLine($"marker on {m.TrackingObj.name}: {m.Title} in {m.Color}");
     foreach (var (id, icon) in CM_PageMap.Current.m_mapIcons) Console.WriteLine($"map icon {id} in {icon.color}, Api.OnMap {Api.OnMap(id)}");
 }
-Step("11. Markers, 12. MapMarks, 13. Api: TERMINAL_301 and 302 revealed on the map");
+Step("Markers, MapMarks, Api: TERMINAL_301 and 302 revealed on the map");
 world.Terminals[0].m_mapLookatRevealer.Reveal();
 world.Terminals[1].m_mapLookatRevealer.Reveal();
 World.Run(0.5f);
@@ -83,7 +83,7 @@ world.Terminals[2].m_mapLookatRevealer.Reveal();
 World.Run(2.5f);
 Marks();
 
-Step("2. Settings: LogTracker.cfg edited while the game runs");
+Step("Settings: LogTracker.cfg edited while the game runs");
 void Edit(string from, string to)
 {
     Thread.Sleep(20);    // a moment later than the last write, as a player's edit is
